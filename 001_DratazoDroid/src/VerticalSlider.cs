@@ -1,0 +1,254 @@
+using System;
+using Android.Content;
+using Android.Graphics;
+using Android.Views;
+using Android.Widget;
+using static Dratazo.CustomSliderFromView;
+using EventHandler = System.EventHandler;
+namespace Dratazo.Droid
+{
+    public class VerticalSlider : SeekBar
+    {
+        private int min;
+
+        private eOrientation orientation;
+
+        public VerticalSlider(Context context) : base(context)
+        {
+        }
+
+        public eOrientation Orientatin
+        {
+            get { return orientation; }
+            set
+            {
+                orientation = value;
+                OnSizeChanged(Width, Height, 0, 0);
+            }
+        }
+
+        public int Min
+        {
+            get { return min; }
+            set
+            {
+                if (Min > Progress)
+                    Progress = Min;
+
+                min = value;
+                OnSizeChanged(Width, Height, 0, 0);
+            }
+        }
+
+        /// <summary>
+        /// These events hide the SeekBar ones and are raised only from OnTouchEvent, so listeners
+        /// on the base events get nothing from touches here.
+        /// </summary>
+        public new event EventHandler<ProgressChangedEventArgs> ProgressChanged;
+
+        public new event VerticalSeekBarStartTrackingTouchEventHandler StartTrackingTouch;
+
+        public new event VerticalSeekBarStopTrackingTouchEventHandler StopTrackingTouch;
+
+        /// <summary>
+        /// Reads never report below Min even if the base value is lower. Writes are clamped to
+        /// [Min, Max].
+        /// </summary>
+        public override int Progress
+        {
+            get
+            {
+                if (base.Progress > Min)
+                    return base.Progress;
+                return Min;
+            }
+            set
+            {
+                if (value <= Min)
+                    base.Progress = Min;
+                else if (value >= Max)
+                    base.Progress = Max;
+                else
+                    base.Progress = value;
+
+                OnSizeChanged(Width, Height, 0, 0);
+            }
+        }
+
+        /// <summary>
+        /// Canvas transforms are applied before base.OnDraw so the stock track and thumb are drawn
+        /// in the rotated space.
+        /// </summary>
+        public override void Draw(Canvas canvas)
+        {
+            switch (orientation)
+            {
+                case eOrientation.Orientation_Bot2Top:
+
+                    canvas.Rotate(-90);
+                    canvas.Translate(-Height, Width*0.2f);
+                    canvas.Scale(1, 1, 0, 0);
+                    break;
+
+                case eOrientation.Ortientation_Left2Right:
+                    canvas.Rotate(90);
+                    canvas.Translate(0, -(Width*1.0f));
+                    break;
+
+                // Any orientation value not listed falls through to this Right2Left branch.
+                case eOrientation.Ortinetation_Right2Left:
+                default:
+                    canvas.Rotate(0);
+                    canvas.Translate(0, -Width);
+                    break;
+
+
+                case eOrientation.Orientation_Top2Bot:
+
+                    canvas.Rotate(0);
+                    canvas.Translate(0, Width);
+                    break;
+            }
+
+
+            base.OnDraw(canvas);
+        }
+
+
+        /// <summary>
+        /// The rotated orientations measure with the specs swapped, then swap the result back, so
+        /// the parent sees the rotated footprint.
+        /// </summary>
+        protected override void OnMeasure(int widthMeasureSpec, int heightMeasureSpec)
+        {
+            switch (orientation)
+            {
+                case eOrientation.Orientation_Bot2Top:
+                    base.OnMeasure(heightMeasureSpec, widthMeasureSpec);
+                    SetMeasuredDimension(MeasuredHeight, MeasuredWidth);
+                    break;
+                case eOrientation.Ortientation_Left2Right:
+                    base.OnMeasure(heightMeasureSpec, widthMeasureSpec);
+                    SetMeasuredDimension(MeasuredHeight, MeasuredWidth);
+                    break;
+                case eOrientation.Ortinetation_Right2Left:
+                default:
+                    base.OnMeasure(widthMeasureSpec, heightMeasureSpec);
+                    SetMeasuredDimension(MeasuredWidth, MeasuredHeight);
+                    break;
+                case eOrientation.Orientation_Top2Bot:
+                    base.OnMeasure(widthMeasureSpec, heightMeasureSpec);
+                    SetMeasuredDimension(MeasuredWidth, MeasuredHeight);
+                    break;
+            }
+        }
+
+        /// <summary>
+        /// Bot2Top and Left2Right are laid out rotated, so the base class gets width and height
+        /// swapped to match the drawn track length. Setters call this with old sizes 0 to force the
+        /// base to recompute with the current bounds.
+        /// </summary>
+        protected override void OnSizeChanged(int Width, int Height, int OldWidth, int OldHeight)
+        {
+            if (orientation == eOrientation.Orientation_Bot2Top || orientation == eOrientation.Ortientation_Left2Right)
+            {
+                base.OnSizeChanged(Height, Width, OldHeight, OldWidth);
+                return;
+            }
+
+            base.OnSizeChanged(Width, Height, OldWidth, OldHeight);
+        }
+
+
+        /// <summary>
+        /// When enabled every action is consumed by returning true. When disabled nothing is
+        /// handled and no events fire.
+        /// </summary>
+        public override bool OnTouchEvent(MotionEvent e)
+        {
+            if (!Enabled)
+                return false;
+
+            switch (e.Action)
+            {
+                // StartTrackingTouch fires before the first value is set, so handlers see the
+                // value from before the touch.
+                case MotionEventActions.Down:
+                    if (StartTrackingTouch != null)
+                        StartTrackingTouch(this, new StartTrackingTouchEventArgs(this));
+
+                    Progress = CalcProgress(true, true, e);
+
+                    if (ProgressChanged != null)
+                        ProgressChanged(this, new ProgressChangedEventArgs(this, Progress, true));
+
+                    break;
+
+                case MotionEventActions.Move:
+                    Progress = CalcProgress(true, true, e);
+
+                    if (ProgressChanged != null)
+                        ProgressChanged(this, new ProgressChangedEventArgs(this, Progress, true));
+
+                    break;
+
+                // StopTrackingTouch fires before the final ProgressChanged, so the last value
+                // change arrives after the stop.
+                case MotionEventActions.Up:
+                    if (StopTrackingTouch != null)
+                        StopTrackingTouch(this, new StopTrackingTouchEventArgs(this));
+
+                    Progress = CalcProgress(false, false, e);
+
+                    if (ProgressChanged != null)
+                        ProgressChanged(this, new ProgressChangedEventArgs(this, Progress, true));
+
+                    break;
+
+                // Cancel only clears the visual state and raises no stop event, so listeners may
+                // never see a drag end.
+                case MotionEventActions.Cancel:
+                    Selected = false;
+                    Pressed = false;
+                    break;
+            }
+
+            return true;
+        }
+
+        /// <summary>
+        /// Results can fall below zero or above Max; the Progress setter clamps them into [Min,
+        /// Max], so callers should assign through Progress rather than use the value directly.
+        /// </summary>
+        public int CalcProgress(bool Selected, bool Move, MotionEvent e)
+        {
+            var progress = 0;
+            // The Selected state is applied here as a side effect, so calling this also changes
+            // the view's selection.
+            this.Selected = Selected;
+            switch (orientation)
+            {
+                case eOrientation.Orientation_Bot2Top:
+                    // Touch position maps to progress with the top edge as Max: with Max 100 and
+                    // Height 400, a touch at y = 100 gives 100 - 25 = 75.
+                    progress = Max - (int) (Max*e.GetY()/Height);
+                    break;
+                case eOrientation.Orientation_Top2Bot:
+                default:
+                    progress = Max - (int) (Max*e.GetX()/Width);
+                    break;
+                case eOrientation.Ortinetation_Right2Left:
+                    progress = Max - (int) (Max*-e.GetX()/Width);
+                    break;
+                case eOrientation.Ortientation_Left2Right:
+                    progress = Max - (int) (Max*-e.GetY()/Height);
+                    break;
+            }
+            return progress;
+        }
+    }
+
+    public delegate void VerticalSeekBarStartTrackingTouchEventHandler(object sender, SeekBar.StartTrackingTouchEventArgs args);
+
+    public delegate void VerticalSeekBarStopTrackingTouchEventHandler(object sender, SeekBar.StopTrackingTouchEventArgs args);
+}

@@ -1,0 +1,79 @@
+using System;
+
+using Xamarin.Forms;
+
+namespace Dratazo
+{
+    public class App : Application
+    {
+        Xamarin.Forms.MasterDetailPage MP;
+        MainPage MPage;
+        public App()
+        {
+            // The cast gives a typed reference to the same page object, so MainPage's own methods
+            // can be called on it.
+            MP = new MainPage();
+            MPage = (MainPage)MP;
+            MainPage = MP;
+
+            // Stored values are loaded into the page before the check routine starts.
+            InitSliderSettings();
+
+            MPage.StartLoadingConditionCheckUpdateRoutine();
+
+        }
+
+        protected override void OnStart() 
+        {
+            InitSliderSettings();
+            MPage.CheckDratazoIcon();
+            MPage.StartUpdateUIAsync();
+        }
+
+        protected override void OnSleep() 
+        {
+            // Updates pause first, then data is saved, then forced charging is switched.
+            MPage.PauseUpdateUiAsync();
+            MPage.SaveDataInCurrentProperties();
+            MPage.TASKForceChargeOnOff(true);
+            MPage.PauseUpdateUiAsync();
+        }
+
+        protected override void OnResume() 
+        {
+            InitSliderSettings();
+            MPage.CheckDratazoIcon();
+            MPage.StartUpdateUIAsync();
+        }
+
+        protected void InitSliderSettings() 
+        {
+            object o;
+            // The value is read before any default is added, so a missing key leaves the object
+            // null, and Convert.ToInt32(null) gives 0.
+            Current.Properties.TryGetValue("SliderValue_DP", out o);
+            if (!Current.Properties.ContainsKey("SliderValue_DP"))
+            {
+                Current.Properties.Add("SliderValue_DP", 0);
+            }
+                
+            object o1;
+            Current.Properties.TryGetValue("SliderValue_MP", out o1);
+            if (!Current.Properties.ContainsKey("SliderValue_MP"))
+            {
+                Current.Properties.Add("SliderValue_MP", 100);
+            }
+
+            object o2;
+            Current.Properties.TryGetValue("DratazoPackBatteryValue", out o2);
+            if (!Current.Properties.ContainsKey("DratazoPackBatteryValue"))
+            {
+                Current.Properties.Add("DratazoPackBatteryValue", 0);
+            }
+
+			// All three stored values are passed as ints, whether they were stored as boxed ints
+			// or other convertible types.
+			MPage.LoadStoredProperties(Convert.ToInt32(o), Convert.ToInt32(o1), Convert.ToInt32(o2));
+        }
+    }
+}
