@@ -4,6 +4,8 @@ using Android.Content;
 using Android.Content.Res;
 using Android.OS;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Dratazo.Droid.BatteryImplementation))]
+
 namespace Dratazo.Droid
 {
     // You should use the Application Context because the reference will exist for the lifetime of your process

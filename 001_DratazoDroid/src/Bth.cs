@@ -7,6 +7,8 @@ using System.Threading.Tasks;
 using System.Threading;
 using System.Diagnostics;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Dratazo.Droid.Bth))]
+
 namespace Dratazo.Droid
 {
     /// <summary>

@@ -4,6 +4,8 @@ using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using Xamarin.Forms.Xaml;
 
+[assembly: ExportRenderer(typeof(Dratazo.CustomSliderFromView), typeof(Dratazo.Droid.CustomSliderRenderer))]
+
 namespace Dratazo.Droid
 {
     class CustomSliderRenderer : ViewRenderer<CustomSliderFromView, VerticalSlider>

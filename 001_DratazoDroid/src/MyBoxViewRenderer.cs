@@ -3,6 +3,8 @@ using Android.Graphics;
 using Xamarin.Forms.Platform.Android;
 using Xamarin.Forms;
 
+[assembly: ExportRenderer(typeof(Dratazo.MyBoxView), typeof(Dratazo.Droid.MyBoxViewRenderer))]
+
 namespace Dratazo.Droid
 {
     public class MyBoxViewRenderer : BoxRenderer
@@ -10,29 +12,25 @@ namespace Dratazo.Droid
         protected override void OnElementChanged(ElementChangedEventArgs<BoxView> e)
         {
             base.OnElementChanged(e);
-            // The method runs once here and returns null, so no handler is ever attached; the body
-            // only invalidates once, if there is height.
-            Element.PropertyChanged += InvalidateChecked();
+            // Every property change of the element redraws the box, once it has height.
+            Element.PropertyChanged += InvalidateChecked;
         }
 
         protected override void Dispose(bool disposing)
         {
-            // Removes null, which has no effect.
-            Element.PropertyChanged -= InvalidateChecked();
+            Element.PropertyChanged -= InvalidateChecked;
             base.Dispose(disposing);
         }
 
-        public PropertyChangedEventHandler InvalidateChecked()
+        public void InvalidateChecked(object sender, PropertyChangedEventArgs e)
         {
             // Skips the redraw before the view has been laid out.
             if (Height <= 0)
             {
-                return null;
+                return;
             }
 
             Invalidate();
-
-            return null;
         }
 
         protected override void OnElementPropertyChanged(object sender, PropertyChangedEventArgs e)

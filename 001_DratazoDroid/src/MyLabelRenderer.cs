@@ -4,6 +4,8 @@ using Xamarin.Forms.Xaml;
 using Android.Widget;
 using Android.Graphics;
 
+[assembly: ExportRenderer(typeof(Dratazo.MyLabel), typeof(Dratazo.Droid.MyLabelRenderer))]
+
 namespace Dratazo.Droid
 {
     public class MyLabelRenderer : LabelRenderer

@@ -83,27 +83,27 @@ namespace Dratazo.Droid
         {
             switch (orientation)
             {
-                case eOrientation.Orientation_Bot2Top:
+                case eOrientation.VerticalUp:
 
                     canvas.Rotate(-90);
                     canvas.Translate(-Height, Width*0.2f);
                     canvas.Scale(1, 1, 0, 0);
                     break;
 
-                case eOrientation.Ortientation_Left2Right:
+                case eOrientation.HorizontalLeftToRight:
                     canvas.Rotate(90);
                     canvas.Translate(0, -(Width*1.0f));
                     break;
 
-                // Any orientation value not listed falls through to this Right2Left branch.
-                case eOrientation.Ortinetation_Right2Left:
+                // Any orientation value not listed falls through to this HorizontalRightToLeft branch.
+                case eOrientation.HorizontalRightToLeft:
                 default:
                     canvas.Rotate(0);
                     canvas.Translate(0, -Width);
                     break;
 
 
-                case eOrientation.Orientation_Top2Bot:
+                case eOrientation.VerticalDown:
 
                     canvas.Rotate(0);
                     canvas.Translate(0, Width);
@@ -123,20 +123,20 @@ namespace Dratazo.Droid
         {
             switch (orientation)
             {
-                case eOrientation.Orientation_Bot2Top:
+                case eOrientation.VerticalUp:
                     base.OnMeasure(heightMeasureSpec, widthMeasureSpec);
                     SetMeasuredDimension(MeasuredHeight, MeasuredWidth);
                     break;
-                case eOrientation.Ortientation_Left2Right:
+                case eOrientation.HorizontalLeftToRight:
                     base.OnMeasure(heightMeasureSpec, widthMeasureSpec);
                     SetMeasuredDimension(MeasuredHeight, MeasuredWidth);
                     break;
-                case eOrientation.Ortinetation_Right2Left:
+                case eOrientation.HorizontalRightToLeft:
                 default:
                     base.OnMeasure(widthMeasureSpec, heightMeasureSpec);
                     SetMeasuredDimension(MeasuredWidth, MeasuredHeight);
                     break;
-                case eOrientation.Orientation_Top2Bot:
+                case eOrientation.VerticalDown:
                     base.OnMeasure(widthMeasureSpec, heightMeasureSpec);
                     SetMeasuredDimension(MeasuredWidth, MeasuredHeight);
                     break;
@@ -144,13 +144,13 @@ namespace Dratazo.Droid
         }
 
         /// <summary>
-        /// Bot2Top and Left2Right are laid out rotated, so the base class gets width and height
+        /// VerticalUp and HorizontalLeftToRight are laid out rotated, so the base class gets width and height
         /// swapped to match the drawn track length. Setters call this with old sizes 0 to force the
         /// base to recompute with the current bounds.
         /// </summary>
         protected override void OnSizeChanged(int Width, int Height, int OldWidth, int OldHeight)
         {
-            if (orientation == eOrientation.Orientation_Bot2Top || orientation == eOrientation.Ortientation_Left2Right)
+            if (orientation == eOrientation.VerticalUp || orientation == eOrientation.HorizontalLeftToRight)
             {
                 base.OnSizeChanged(Height, Width, OldHeight, OldWidth);
                 return;
@@ -228,19 +228,19 @@ namespace Dratazo.Droid
             this.Selected = Selected;
             switch (orientation)
             {
-                case eOrientation.Orientation_Bot2Top:
+                case eOrientation.VerticalUp:
                     // Touch position maps to progress with the top edge as Max: with Max 100 and
                     // Height 400, a touch at y = 100 gives 100 - 25 = 75.
                     progress = Max - (int) (Max*e.GetY()/Height);
                     break;
-                case eOrientation.Orientation_Top2Bot:
+                case eOrientation.VerticalDown:
                 default:
                     progress = Max - (int) (Max*e.GetX()/Width);
                     break;
-                case eOrientation.Ortinetation_Right2Left:
+                case eOrientation.HorizontalRightToLeft:
                     progress = Max - (int) (Max*-e.GetX()/Width);
                     break;
-                case eOrientation.Ortientation_Left2Right:
+                case eOrientation.HorizontalLeftToRight:
                     progress = Max - (int) (Max*-e.GetY()/Height);
                     break;
             }

@@ -17,7 +17,7 @@ namespace Dratazo
                 return null;
             }
 
-            return ImageSource.FromResource(Source, null);
+            return ImageSource.FromResource(Source, typeof(ImageResourceExtension).Assembly);
         }
     }
 }

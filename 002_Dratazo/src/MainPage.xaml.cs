@@ -457,7 +457,7 @@ namespace Dratazo
 				) {
 
 				// chargin should be running
-				if (_BindData.MobileBatteryIsCharging == true || CheckChargedIsOffline == false) {
+				if (_BindData.MobileBatteryIsCharging != BatteryStatus.Charging || CheckChargedIsOffline == false) {
 					await OnChargeON ();
 					CheckChargedIsOffline = true;
 				}
@@ -466,7 +466,7 @@ namespace Dratazo
 						(mSlider.Value <= _BindData.MobileBatteryValue ))	{
 
 				// charging should NOT be running
-                if (_BindData.MobileBatteryIsCharging == false || CheckChargedIsOffline == true)
+                if (_BindData.MobileBatteryIsCharging == BatteryStatus.Charging || CheckChargedIsOffline == true)
                 {
                     await OnChargeOFF();
                     CheckChargedIsOffline = false;
@@ -509,16 +509,16 @@ namespace Dratazo
 
         private void UpdateChargingPicture()
         {
-			// The charging frame is shown when MobileBatteryIsCharging is false and the plain
-			// frame when it is true, so the flag's meaning is the reverse of its name here. Image
+			// The charging frame is shown while the phone's status is Charging and the plain
+			// frame otherwise. Image
 			// changes are posted to the main thread because this also runs from the timer.
-			if ((_BindData.MobileBatteryIsCharging == false) && (mBatteryImage.Source != mBatteryCharging))
+			if ((_BindData.MobileBatteryIsCharging == BatteryStatus.Charging) && (mBatteryImage.Source != mBatteryCharging))
             {
 				Device.BeginInvokeOnMainThread (() => {
 					mBatteryImage.Source = mBatteryCharging;
 				});
             }
-			else if ((_BindData.MobileBatteryIsCharging == true) && (mBatteryImage.Source == mBatteryCharging))
+			else if ((_BindData.MobileBatteryIsCharging != BatteryStatus.Charging) && (mBatteryImage.Source == mBatteryCharging))
             {
 				Device.BeginInvokeOnMainThread (() => {
 					mBatteryImage.Source = mBattery;
