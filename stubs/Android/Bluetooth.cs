@@ -3,7 +3,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Threading.Tasks;
 using Android.Content;
 using Android.OS;
 using Android.Runtime;
@@ -67,9 +66,11 @@ namespace Android.Bluetooth
 
         internal List<BluetoothDevice> BondedDevicesAll() { lock (bonded) return bonded.ToList(); }
 
-        internal static void Later(Action callback)
+        /// <summary>Calls back on a thread of its own (Android's binder thread, not the app's thread pool) after a
+        /// delay: link set-up and discovery take longer than a read.</summary>
+        internal static void Later(Action callback, int milliseconds = 50)
         {
-            Task.Delay(50).ContinueWith(_ => callback());
+            new System.Threading.Thread(() => { System.Threading.Thread.Sleep(milliseconds); callback(); }) { IsBackground = true }.Start();
         }
     }
 
@@ -106,7 +107,7 @@ namespace Android.Bluetooth
                 }
                 else
                     callback.OnConnectionStateChange(gatt, GattStatus.Failure, ProfileState.Disconnected);
-            });
+            }, 500);
             return gatt;
         }
     }
@@ -181,7 +182,7 @@ namespace Android.Bluetooth
             {
                 lock (services) { services.Clear(); services.AddRange(pack.Services); }
                 Callback.OnServicesDiscovered(this, GattStatus.Success);
-            });
+            }, 300);
             return true;
         }
 

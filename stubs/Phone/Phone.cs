@@ -72,7 +72,12 @@ public class Phone
                 case "resume": Looper.MainLooper.Invoke(activity.PerformResume); break;
                 case "wait": Thread.Sleep(TimeSpan.FromSeconds(double.Parse(words[1], System.Globalization.CultureInfo.InvariantCulture))); break;
                 case "screen": Looper.MainLooper.Invoke(Screen); break;
-                case "quit": Looper.MainLooper.Invoke(activity.PerformPause); return false;
+                case "quit":
+                    // The app goes to the background and its process ends, taking its services with it.
+                    Looper.MainLooper.Invoke(activity.PerformPause);
+                    foreach (Type service in Android.Content.Context.RunningServices)
+                        Android.App.Application.Context.StopService(new Android.Content.Intent(Android.App.Application.Context, service));
+                    return false;
                 default: output.WriteLine("unknown command " + words[0]); break;
             }
         }
