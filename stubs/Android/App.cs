@@ -120,10 +120,9 @@ namespace Android.Content
     public class IntentFilter : Java.Lang.Object
     {
         readonly List<string> actions = new List<string>();
-        readonly List<string> categories = new List<string>();
 
         public IntentFilter(string action) { actions.Add(action); }
-        public void AddCategory(string category) { categories.Add(category); }
+        public void AddCategory(string category) { }
         public bool HasAction(string action) { return actions.Contains(action); }
     }
 
@@ -202,9 +201,8 @@ namespace Android.App
 
     public class Notification : Java.Lang.Object
     {
-        public int SmallIcon;
-        public string Ticker, Title, Text;
-        public bool Ongoing, AutoCancel;
+        public string Title, Text;
+        public bool Ongoing;
         public override string ToString() => Title + ": " + Text + (Ongoing ? " (ongoing)" : "");
     }
 
@@ -252,10 +250,10 @@ namespace Android.Support.V4.App
             readonly Android.App.Notification notification = new Android.App.Notification();
 
             public Builder(Android.Content.Context context) { }
-            public Builder SetSmallIcon(int icon) { notification.SmallIcon = icon; return this; }
-            public Builder SetTicker(string ticker) { notification.Ticker = ticker; return this; }
+            public Builder SetSmallIcon(int icon) { return this; }
+            public Builder SetTicker(string ticker) { return this; }
             public Builder SetWhen(long when) { return this; }
-            public Builder SetAutoCancel(bool autoCancel) { notification.AutoCancel = autoCancel; return this; }
+            public Builder SetAutoCancel(bool autoCancel) { return this; }
             public Builder SetContentTitle(string title) { notification.Title = title; return this; }
             public Builder SetContentText(string text) { notification.Text = text; return this; }
             public Builder SetOngoing(bool ongoing) { notification.Ongoing = ongoing; return this; }

@@ -61,10 +61,8 @@ namespace Android.Bluetooth
         {
             IsEnabled = on;
             if (!on)
-                foreach (var device in BondedDevicesAll()) device.Pack.DropLinks();
+                lock (bonded) bonded.ForEach(device => device.Pack.DropLinks());
         }
-
-        internal List<BluetoothDevice> BondedDevicesAll() { lock (bonded) return bonded.ToList(); }
 
         /// <summary>Calls back on a thread of its own (Android's binder thread, not the app's thread pool) after a
         /// delay: link set-up and discovery take longer than a read.</summary>
@@ -124,7 +122,6 @@ namespace Android.Bluetooth
 
         public volatile int Level = 100;
         public volatile bool OnOwnCharger;
-        public bool ChargesPhone => Android.OS.Handset.ChargedByPack;
 
         internal readonly List<BluetoothGattService> Services = new List<BluetoothGattService>
         {

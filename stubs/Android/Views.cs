@@ -1,7 +1,6 @@
 // Stand-in of Android.Views, Android.Widget and Android.Graphics: the view, seek bar, text view, canvas,
 // typeface and drawables that the app's renderers use; not the real Mono.Android.
 using System;
-using System.Collections.Generic;
 using Android.Content;
 using Android.Graphics;
 
@@ -15,17 +14,15 @@ namespace Android.Graphics
 {
     public struct Color
     {
-        public int Argb;
-        public static Color Transparent => new Color { Argb = 0 };
+        public static Color Transparent => new Color();
     }
 
-    /// <summary>Records the transforms drawn with it.</summary>
+    /// <summary>Draws nowhere: there is no screen to draw on.</summary>
     public class Canvas : Java.Lang.Object
     {
-        public readonly List<string> Operations = new List<string>();
-        public void Rotate(float degrees) { Operations.Add("rotate " + degrees); }
-        public void Translate(float dx, float dy) { Operations.Add("translate " + dx + " " + dy); }
-        public void Scale(float sx, float sy, float px, float py) { Operations.Add("scale " + sx + " " + sy); }
+        public void Rotate(float degrees) { }
+        public void Translate(float dx, float dy) { }
+        public void Scale(float sx, float sy, float px, float py) { }
     }
 
     public class Typeface : Java.Lang.Object
@@ -48,8 +45,7 @@ namespace Android.Graphics.Drawables
 
     public class ColorDrawable : Drawable
     {
-        public ColorDrawable(Color color) { Color = color; }
-        public Color Color { get; }
+        public ColorDrawable(Color color) { }
     }
 }
 
@@ -97,8 +93,6 @@ namespace Android.Views
             if (changed && LayoutChange != null)
                 LayoutChange(this, new LayoutChangeEventArgs());
         }
-
-        public void Measure(int widthMeasureSpec, int heightMeasureSpec) { OnMeasure(widthMeasureSpec, heightMeasureSpec); }
 
         protected virtual void OnMeasure(int widthMeasureSpec, int heightMeasureSpec)
         {
@@ -183,27 +177,21 @@ namespace Android.Widget
     {
         public SeekBar(Context context) : base(context) { }
 
-        public Android.Graphics.Drawables.Drawable Thumb { get; private set; }
-        public void SetThumb(Android.Graphics.Drawables.Drawable thumb) { Thumb = thumb; }
+        public void SetThumb(Android.Graphics.Drawables.Drawable thumb) { }
 
         public class ProgressChangedEventArgs : EventArgs
         {
-            public ProgressChangedEventArgs(SeekBar seekBar, int progress, bool fromUser) { SeekBar = seekBar; Progress = progress; FromUser = fromUser; }
-            public SeekBar SeekBar { get; }
-            public int Progress { get; }
-            public bool FromUser { get; }
+            public ProgressChangedEventArgs(SeekBar seekBar, int progress, bool fromUser) { }
         }
 
         public class StartTrackingTouchEventArgs : EventArgs
         {
-            public StartTrackingTouchEventArgs(SeekBar seekBar) { SeekBar = seekBar; }
-            public SeekBar SeekBar { get; }
+            public StartTrackingTouchEventArgs(SeekBar seekBar) { }
         }
 
         public class StopTrackingTouchEventArgs : EventArgs
         {
-            public StopTrackingTouchEventArgs(SeekBar seekBar) { SeekBar = seekBar; }
-            public SeekBar SeekBar { get; }
+            public StopTrackingTouchEventArgs(SeekBar seekBar) { }
         }
     }
 }

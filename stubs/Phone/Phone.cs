@@ -107,9 +107,8 @@ public class Phone
 
     void Touch(string name, float x, float y)
     {
-        var renderer = Find(name) is VisualElement visual ? Platform.GetRenderer(visual) : null;
-        if (renderer == null) { output.WriteLine("no native view: " + name); return; }
-        var native = renderer.View.GetType().GetProperty("Control")?.GetValue(renderer.View) as Android.Views.View ?? renderer.View;
+        var native = Find(name) is VisualElement visual ? Control(visual) : null;
+        if (native == null) { output.WriteLine("no native view: " + name); return; }
         native.OnTouchEvent(new Android.Views.MotionEvent(Android.Views.MotionEventActions.Down, x, y));
         native.OnTouchEvent(new Android.Views.MotionEvent(Android.Views.MotionEventActions.Up, x, y));
         output.WriteLine("touched " + name + " at " + x + "," + y);
@@ -135,13 +134,14 @@ public class Phone
             text.AppendFormat("{0} {1} at {2},{3} size {4}x{5}", visual.StyleId, visual.GetType().Name, b.X, b.Y, b.Width, b.Height);
             if (visual is Label label)
             {
-                var control = Platform.GetRenderer(label)?.View.GetType().GetProperty("Control")?.GetValue(Platform.GetRenderer(label).View) as Android.Widget.TextView;
+                var control = Control(label) as Android.Widget.TextView;
                 text.Append(" text \"" + (control?.Text ?? label.Text) + "\"");
                 if (control?.Typeface != null) text.Append(" font " + control.Typeface.Asset);
             }
             if (visual is Image image && image.Source is FileImageSource file)
                 text.Append(" image " + file.File + (ResourceManager.GetDrawableByName(file.File) == 0 ? " (missing)" : ""));
-            if (visual is Dratazo.CustomSliderFromView slider) text.Append(" value " + slider.Value);
+            if (visual is Dratazo.CustomSliderFromView slider)
+                text.Append(" value " + slider.Value + " native " + ((Android.Widget.ProgressBar)Control(slider)).Progress);
             if (visual is BoxView) text.AppendFormat(" translationY {0:0.##}", visual.TranslationY);
             if (visual is Dratazo.MyBoxView) text.Append(" draws " + Platform.GetRenderer(visual)?.View.DrawCount);
             text.AppendLine();
@@ -158,6 +158,13 @@ public class Phone
             + "; receivers " + Android.Content.Context.ReceiverCount);
         text.Append("phone battery " + Handset.BatteryLevel + "%" + (Handset.ChargedByPack ? ", charged by the pack" : ""));
         output.WriteLine(text.ToString());
+    }
+
+    /// <summary>The native view of the element's renderer: its Control, else the renderer itself.</summary>
+    static Android.Views.View Control(VisualElement element)
+    {
+        var renderer = Platform.GetRenderer(element)?.View;
+        return renderer?.GetType().GetProperty("Control")?.GetValue(renderer) as Android.Views.View ?? renderer;
     }
 
     static string Length(GridLength length) => length.IsStar ? length.Value + "*" : length.Value.ToString();

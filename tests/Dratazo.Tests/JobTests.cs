@@ -59,6 +59,16 @@ namespace Dratazo.Tests
             string screen = restarted.Do("wait 2", "screen");
             Assert.Contains("\"bis 20% entladen\"", Line(screen, "dLabel2"));
             Assert.Contains("\"ab 80% laden\"", Line(screen, "mLabel2"));
+            Assert.Contains("value 20 native 20", Line(screen, "dSlider"));
+        }
+
+        [Fact]
+        public void SleepPausesTheUpdatesAndResumeRestartsThem()
+        {
+            using var phone = new PhoneRun(PhoneRun.NewDataDir());
+            phone.Do("battery 40 none discharging", "wait 2", "sleep", "battery 60 none discharging", "wait 2");
+            Assert.Contains("\" 40%\"", Line(phone.Do("screen"), "mLabel"));
+            Assert.Contains("\" 60%\"", Line(phone.Do("resume", "wait 2", "screen"), "mLabel"));
         }
 
         [Fact]
