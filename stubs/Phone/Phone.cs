@@ -81,9 +81,9 @@ public class Phone
                 default: output.WriteLine("unknown command " + words[0]); break;
             }
         }
-        catch (Exception e) when (e is IndexOutOfRangeException || e is FormatException || e is NullReferenceException)
+        catch (Exception e)
         {
-            output.WriteLine("cannot do that: " + e.Message);
+            output.WriteLine("cannot do that: " + e.GetType().Name + ": " + e.Message);
         }
         return true;
     }
