@@ -119,11 +119,11 @@ namespace Android.Content
 
     public class IntentFilter : Java.Lang.Object
     {
-        readonly List<string> actions = new List<string>();
+        readonly string action;
 
-        public IntentFilter(string action) { actions.Add(action); }
+        public IntentFilter(string action) { this.action = action; }
         public void AddCategory(string category) { }
-        public bool HasAction(string action) { return actions.Contains(action); }
+        public bool HasAction(string action) { return this.action == action; }
     }
 
     public abstract class BroadcastReceiver : Java.Lang.Object

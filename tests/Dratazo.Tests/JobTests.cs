@@ -7,9 +7,10 @@ namespace Dratazo.Tests
     [Collection("phone")]
     public class JobTests
     {
-        static readonly string[] ConnectedAt55 =
+        /// <summary>Phone at 40 %, sliders d 20 / m 80, the pack bonded at that level, then the logo tapped.</summary>
+        static string[] ConnectedAt(int packLevel) => new[]
         {
-            "battery 40 none discharging", "bond DRATAZO_PACK", "pack 55 idle",
+            "battery 40 none discharging", "bond DRATAZO_PACK", "pack " + packLevel + " idle",
             "touch dSlider 25 144", "touch mSlider 25 36", "tap dojaicon", "wait 5",
         };
 
@@ -91,7 +92,7 @@ namespace Dratazo.Tests
         public void ConnectingReadsThePackAndStartsCharging()
         {
             using var phone = new PhoneRun(PhoneRun.NewDataDir());
-            string shown = phone.Do(ConnectedAt55);
+            string shown = phone.Do(ConnectedAt(55));
             string screen = phone.Do("wait 1", "screen");
             Assert.Contains("pack: written \"on\"", shown);
             Assert.Contains("alert Verbunden: DrataZo-App ist mit DrataZo-Pack verbunden. [Ok]", screen);
@@ -106,7 +107,7 @@ namespace Dratazo.Tests
         public void DisconnectingStopsChargingAndTheService()
         {
             using var phone = new PhoneRun(PhoneRun.NewDataDir(), backgroundUpdateTime: 1000);
-            phone.Do(ConnectedAt55);
+            phone.Do(ConnectedAt(55));
             string shown = phone.Do("wait 1", "tap dojaicon", "wait 3", "screen");
             Assert.Contains("pack: written \"off\"", shown);
             Assert.Contains("alert Getrennt: DrataZo-App nicht mehr verbunden. [Ok]", shown);
@@ -120,8 +121,7 @@ namespace Dratazo.Tests
         public void AnEmptyPackIsReportedAndNotUsed()
         {
             using var phone = new PhoneRun(PhoneRun.NewDataDir());
-            string shown = phone.Do("battery 40 none discharging", "bond DRATAZO_PACK", "pack 3 idle",
-                "touch dSlider 25 144", "touch mSlider 25 36", "tap dojaicon", "wait 5", "screen");
+            string shown = phone.Do(ConnectedAt(3)) + phone.Do("screen");
             Assert.Contains("alert Verbunden: DrataZo-Pack ist leer, bitte aufladen! [Ok]", shown);
             Assert.Contains("\" 00%\"", Line(shown, "dLabel"));
             Assert.DoesNotContain("written \"on\"", shown);
@@ -131,7 +131,7 @@ namespace Dratazo.Tests
         public void BackgroundPassesSwitchChargingByTheSliders()
         {
             using var phone = new PhoneRun(PhoneRun.NewDataDir(), backgroundUpdateTime: 1000);
-            Assert.Contains("pack: written \"on\"", phone.Do(ConnectedAt55));
+            Assert.Contains("pack: written \"on\"", phone.Do(ConnectedAt(55)));
             string shown = phone.Do("pack 12 charging", "wait 3", "screen");
             Assert.Contains("pack: written \"off\"", shown);
             Assert.Contains("\" 12%\"", Line(shown, "dLabel"));
@@ -142,7 +142,7 @@ namespace Dratazo.Tests
         public void ALostLinkIsReportedAndReconnected()
         {
             using var phone = new PhoneRun(PhoneRun.NewDataDir(), backgroundUpdateTime: 1000);
-            phone.Do(ConnectedAt55);
+            phone.Do(ConnectedAt(55));
             Assert.Contains("alert Bluetooth: Bitte prüfe Deine Bluetooth Einstellungen [Ok]", phone.Do("bluetooth off", "wait 3"));
             string shown = phone.Do("pack 70 idle", "bluetooth on", "wait 5", "screen");
             Assert.Contains("\" 70%\"", Line(shown, "dLabel"));
