@@ -12,6 +12,7 @@ namespace Dratazo.Droid
     internal class BackgroundBLEUpdateService : Service
     {
         public CancellationTokenSource CancelTokenReference;
+        private Task UpdateLoop;
         /// <summary>
         /// Period of one refresh pass in milliseconds; must stay at least 500, or the second sleep
         /// gets a negative time and throws.
@@ -28,8 +29,9 @@ namespace Dratazo.Droid
         public override StartCommandResult OnStartCommand(Intent intent, StartCommandFlags flags, int startId)
         {
             // The loop runs on a pool thread so OnStartCommand returns at once; each pass takes
-            // BackgroundUpdateTime in total, e.g. 500 + 29500 = 30000 ms.
-            Task.Run(() =>
+            // BackgroundUpdateTime in total, e.g. 500 + 29500 = 30000 ms. A start command while it
+            // runs starts no second loop.
+            UpdateLoop = UpdateLoop ?? Task.Run(() =>
             {
                 int CounterLocal = 0;
 

@@ -64,6 +64,8 @@ namespace Dratazo.Droid
             IntentFilter filter = new IntentFilter(CustomBroadcastReceiver.UPDATE_STRING);
             filter.AddCategory(Intent.CategoryDefault);
 
+            // A link the peer dropped leaves the earlier receiver registered; it is undone first.
+            UnRegisterBroadcastReceiver();
             MyReceiver = new CustomBroadcastReceiver();
 
             Android.App.Application.Context.RegisterReceiver(MyReceiver, filter);
@@ -71,7 +73,11 @@ namespace Dratazo.Droid
 
         void UnRegisterBroadcastReceiver()
         {
-            Android.App.Application.Context.UnregisterReceiver(MyReceiver);
+            if (MyReceiver != null)
+            {
+                Android.App.Application.Context.UnregisterReceiver(MyReceiver);
+                MyReceiver = null;
+            }
         }
 
         public async Task Connect(string _DeviceName)
@@ -80,15 +86,16 @@ namespace Dratazo.Droid
             // CleanupAfterDC clears WorkingTask so a later call can connect again.
             if (WorkingTask == null)
             {
+                // Blocks all requests until OnServicesDiscovered clears it through
+                // StoreGattCharacteristics; set before connecting, so an early discovery is not
+                // missed.
+                SearchServiceChar = true;
+
                 WorkingTask = Task.Run(() => ConnectToDeviceAsync(_DeviceName));
                 await WorkingTask;
 
-                // Blocks all requests until OnServicesDiscovered clears it through
-                // StoreGattCharacteristics.
-                SearchServiceChar = true;
-
-                // Registration is undone in Disconnect; calling Disconnect without an earlier
-                // Connect unregisters a null receiver.
+                // Registration is undone in Disconnect; Disconnect without an earlier Connect
+                // has no receiver to unregister.
                 RegisterBroadcastReceiver();
                 StartBackgroundThreadBLEUpdate();
             }
@@ -117,8 +124,8 @@ namespace Dratazo.Droid
             {
             }
 
-            // A discovery that never answered forces a new connection; WorkingTask is still set
-            // here, so Connect returns at once without reconnecting unless a cleanup has run.
+            // A discovery that never answered forces a new connection; the cleanup drops the old
+            // one and clears WorkingTask, so Connect really connects again.
             if (SearchServiceChar && ConnectionTimeoutTimer.ElapsedMilliseconds >= MillisecondsBeforeTimout)
             {
                 ReadChar = false;
@@ -126,6 +133,7 @@ namespace Dratazo.Droid
                 SearchServiceChar = false;
 
                 // falls lange keine Serviceantwort kam dann reconnect
+                CleanupAfterDC();
                 await Connect("DRATAZO_PACK");
             }
             else if (ConnectionTimeoutTimer.ElapsedMilliseconds >= MillisecondsBeforeTimout)
@@ -154,6 +162,12 @@ namespace Dratazo.Droid
 
             adapterReference = null;
             device = null;
+            // The client is disconnected and closed, so it frees its slot in the Bluetooth stack.
+            if (gatt != null)
+            {
+                gatt.Disconnect();
+                gatt.Close();
+            }
             gatt = null;
 
             WorkingTask = null;
@@ -315,11 +329,12 @@ namespace Dratazo.Droid
         // Entnommen aus "Code-Blick" aus 05/2018 Seite 77
         private async Task ConnectToDeviceAsync(string _DeviceName)
         {
-            // The loop retries with no delay until adapter, device and gatt are all set, so it
-            // spins while the named device is not bonded.
-            CancellationTokenSourceReference = new CancellationTokenSource();
+            // The loop retries every 50 ms until adapter, device and gatt are all set, for at most
+            // 10 seconds, e.g. while the named device is not bonded or Bluetooth is off.
+            CancellationTokenSource TokenSource = new CancellationTokenSource(10 * 1000);
+            CancellationTokenSourceReference = TokenSource;
 
-            while (!CancellationTokenSourceReference.IsCancellationRequested)
+            while (!TokenSource.IsCancellationRequested)
             {
                 if (adapterReference == null)
                 {
@@ -367,8 +382,20 @@ namespace Dratazo.Droid
                 if (adapterReference != null && device != null && gatt != null)
                 {
                     // Cancels only this loop's own token to end the loop.
-                    CancellationTokenSourceReference.Cancel();
+                    TokenSource.Cancel();
                 }
+                else
+                {
+                    await Task.Delay(50);
+                }
+            }
+
+            // No connection within the time: the flags are cleared, so the caller sees "false"
+            // from Connected() and later requests are not blocked. A cleanup that already ended
+            // this try is not repeated over a newer one.
+            if (gatt == null && CancellationTokenSourceReference == TokenSource)
+            {
+                CleanupAfterDC();
             }
         }
 
@@ -382,9 +409,10 @@ namespace Dratazo.Droid
             LogInformation = LogInformation + "> PeerReference: " + bd.PeerReference.ToString() + "\n";
             LogInformation = LogInformation + "> Handle:   " + bd.Handle.ToString() + "\n";
             LogInformation = LogInformation + "> HashCode: " + bd.GetHashCode().ToString() + "\n";
+            // Null while the peer's services are not cached yet, e.g. right after bonding.
             var uuids = bd.GetUuids();
 
-            for (int i = 0; i < uuids.Length; i++)
+            for (int i = 0; uuids != null && i < uuids.Length; i++)
             {
                 LogInformation = LogInformation + "> UUID " + i.ToString() + ": " + uuids[i].ToString() + "\n";
             }

@@ -32,8 +32,8 @@ namespace Dratazo.Droid
             get { return min; }
             set
             {
-                if (Min > Progress)
-                    Progress = Min;
+                if (value > Progress)
+                    Progress = value;
 
                 min = value;
                 OnSizeChanged(Width, Height, 0, 0);
@@ -238,10 +238,13 @@ namespace Dratazo.Droid
                     progress = Max - (int) (Max*e.GetX()/Width);
                     break;
                 case eOrientation.HorizontalRightToLeft:
-                    progress = Max - (int) (Max*-e.GetX()/Width);
+                    // The right edge is 0 and the left edge Max.
+                    progress = Max - (int) (Max*e.GetX()/Width);
                     break;
                 case eOrientation.HorizontalLeftToRight:
-                    progress = Max - (int) (Max*-e.GetY()/Height);
+                    // Drawn turned by 90 degrees, so the track starts at the top: 0 there, Max at
+                    // the bottom.
+                    progress = (int) (Max*e.GetY()/Height);
                     break;
             }
             return progress;

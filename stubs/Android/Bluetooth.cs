@@ -101,10 +101,10 @@ namespace Android.Bluetooth
                 if (BluetoothAdapter.DefaultAdapter.IsEnabled)
                 {
                     Pack.Link(gatt);
-                    callback.OnConnectionStateChange(gatt, GattStatus.Success, ProfileState.Connected);
+                    gatt.Call(c => c.OnConnectionStateChange(gatt, GattStatus.Success, ProfileState.Connected));
                 }
                 else
-                    callback.OnConnectionStateChange(gatt, GattStatus.Failure, ProfileState.Disconnected);
+                    gatt.Call(c => c.OnConnectionStateChange(gatt, GattStatus.Failure, ProfileState.Disconnected));
             }, 500);
             return gatt;
         }
@@ -132,13 +132,14 @@ namespace Android.Bluetooth
 
         internal bool IsLinked(BluetoothGatt gatt) { lock (links) return links.Contains(gatt); }
         internal void Link(BluetoothGatt gatt) { lock (links) links.Add(gatt); }
+        internal bool Unlink(BluetoothGatt gatt) { lock (links) return links.Remove(gatt); }
 
         internal void DropLinks()
         {
             List<BluetoothGatt> dropped;
             lock (links) { dropped = links.ToList(); links.Clear(); }
             foreach (var gatt in dropped)
-                BluetoothAdapter.Later(() => gatt.Callback.OnConnectionStateChange(gatt, GattStatus.Success, ProfileState.Disconnected));
+                BluetoothAdapter.Later(() => gatt.Call(c => c.OnConnectionStateChange(gatt, GattStatus.Success, ProfileState.Disconnected)));
         }
 
         internal byte[] Read(string uuid)
@@ -160,14 +161,41 @@ namespace Android.Bluetooth
 
     public class BluetoothGatt : Java.Lang.Object
     {
+        static int openClients;
         readonly PackPeer pack;
         readonly List<BluetoothGattService> services = new List<BluetoothGattService>();
-        internal readonly BluetoothGattCallback Callback;
+        readonly BluetoothGattCallback callback;
+        volatile bool closed;
 
         internal BluetoothGatt(PackPeer pack, BluetoothGattCallback callback)
         {
             this.pack = pack;
-            Callback = callback;
+            this.callback = callback;
+            System.Threading.Interlocked.Increment(ref openClients);
+        }
+
+        /// <summary>GATT clients the app opened and has not closed; the phone's stack holds only a few.</summary>
+        public static int OpenClients => openClients;
+
+        /// <summary>Calls the app back, as Android does, only while the client is not closed.</summary>
+        internal void Call(Action<BluetoothGattCallback> callback)
+        {
+            if (!closed) callback(this.callback);
+        }
+
+        /// <summary>Drops the link; the callback hears of it unless the client is closed first.</summary>
+        public void Disconnect()
+        {
+            if (pack.Unlink(this))
+                BluetoothAdapter.Later(() => Call(c => c.OnConnectionStateChange(this, GattStatus.Success, ProfileState.Disconnected)));
+        }
+
+        /// <summary>Ends the client: no more callbacks, and its slot in the stack is free again.</summary>
+        public void Close()
+        {
+            pack.Unlink(this);
+            if (!closed) System.Threading.Interlocked.Decrement(ref openClients);
+            closed = true;
         }
 
         public IList<BluetoothGattService> Services { get { lock (services) return services.ToList(); } }
@@ -178,7 +206,7 @@ namespace Android.Bluetooth
             BluetoothAdapter.Later(() =>
             {
                 lock (services) { services.Clear(); services.AddRange(pack.Services); }
-                Callback.OnServicesDiscovered(this, GattStatus.Success);
+                Call(c => c.OnServicesDiscovered(this, GattStatus.Success));
             }, 300);
             return true;
         }
@@ -189,7 +217,7 @@ namespace Android.Bluetooth
             BluetoothAdapter.Later(() =>
             {
                 characteristic.Value = pack.Read(characteristic.Uuid.ToString());
-                Callback.OnCharacteristicRead(this, characteristic, GattStatus.Success);
+                Call(c => c.OnCharacteristicRead(this, characteristic, GattStatus.Success));
             });
             return true;
         }
@@ -202,7 +230,7 @@ namespace Android.Bluetooth
             {
                 pack.Write(characteristic.Uuid.ToString(), written);
                 characteristic.Value = written;
-                Callback.OnCharacteristicWrite(this, characteristic, GattStatus.Success);
+                Call(c => c.OnCharacteristicWrite(this, characteristic, GattStatus.Success));
             });
             return true;
         }

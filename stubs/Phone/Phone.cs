@@ -155,7 +155,7 @@ public class Phone
         var power = (PowerManager)Android.App.Application.Context.GetSystemService(Android.Content.Context.PowerService);
         text.AppendLine("wake locks held " + string.Join(",", power.WakeLocks.Where(w => w.IsHeld).Select(w => w.Tag)));
         text.AppendLine("services " + string.Join(",", Android.Content.Context.RunningServices.Select(t => t.Name))
-            + "; receivers " + Android.Content.Context.ReceiverCount);
+            + "; receivers " + Android.Content.Context.ReceiverCount + "; gatt clients " + BluetoothGatt.OpenClients);
         text.Append("phone battery " + Handset.BatteryLevel + "%" + (Handset.ChargedByPack ? ", charged by the pack" : ""));
         output.WriteLine(text.ToString());
     }

@@ -101,6 +101,14 @@ namespace Dratazo.Tests
             Assert.Contains("frame_battery_charge.png", Line(screen, "mBatteryImage"));
             Assert.Contains("notifications 0 DrataZo: DrataZo App aktiv", screen);
             Assert.Contains("services BackgroundBLEUpdateService; receivers 1", screen);
+
+            // No pack bonded: each try gives up after 10 s, the code's alert says so, and a later tap connects.
+            using var alone = new PhoneRun(PhoneRun.NewDataDir());
+            screen = alone.Do("tap dojaicon", "wait 22", "screen");
+            Assert.Contains("alert Getrennt: DrataZo-App konnte sich nicht verbinden. [Ok]", screen);
+            Assert.Contains("image DratazoLogoOff.png", Line(screen, "dojaicon"));
+            screen = alone.Do("bond DRATAZO_PACK", "pack 55 idle", "tap dojaicon", "wait 4", "screen");
+            Assert.Contains("alert Verbunden: DrataZo-App ist mit DrataZo-Pack verbunden. [Ok]", screen);
         }
 
         [Fact]
@@ -114,7 +122,7 @@ namespace Dratazo.Tests
             Assert.Contains("\" 00%\"", Line(shown, "dLabel"));
             Assert.Contains("image DratazoLogoOff.png", Line(shown, "dojaicon"));
             Assert.Contains("notifications none", shown);
-            Assert.Contains("services ; receivers 0", shown);
+            Assert.Contains("services ; receivers 0; gatt clients 0", shown);
         }
 
         [Fact]
@@ -146,7 +154,14 @@ namespace Dratazo.Tests
             Assert.Contains("alert Bluetooth: Bitte prüfe Deine Bluetooth Einstellungen [Ok]", phone.Do("bluetooth off", "wait 3"));
             string shown = phone.Do("pack 70 idle", "bluetooth on", "wait 5", "screen");
             Assert.Contains("\" 70%\"", Line(shown, "dLabel"));
-            Assert.Contains("services BackgroundBLEUpdateService; receivers 1", shown);
+            Assert.Contains("services BackgroundBLEUpdateService; receivers 1; gatt clients 1", shown);
+
+            // The user taps the logo to reconnect: the dropped link's receiver and client are not kept.
+            using var tapped = new PhoneRun(PhoneRun.NewDataDir());
+            tapped.Do(ConnectedAt(55));
+            shown = tapped.Do("bluetooth off", "wait 1", "bluetooth on", "tap dojaicon", "wait 5", "screen");
+            Assert.Contains("alert Verbunden: DrataZo-App ist mit DrataZo-Pack verbunden. [Ok]", shown);
+            Assert.Contains("receivers 1; gatt clients 1", shown);
         }
     }
 }
