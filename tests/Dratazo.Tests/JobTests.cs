@@ -103,8 +103,9 @@ namespace Dratazo.Tests
             Assert.Contains("services BackgroundBLEUpdateService; receivers 1", screen);
 
             // No pack bonded: each try gives up after 10 s, the code's alert says so, and a later tap connects.
+            // The service's first pass may start one more try, so the tap waits until that has ended too.
             using var alone = new PhoneRun(PhoneRun.NewDataDir());
-            screen = alone.Do("tap dojaicon", "wait 22", "screen");
+            screen = alone.Do("tap dojaicon", "wait 34", "screen");
             Assert.Contains("alert Getrennt: DrataZo-App konnte sich nicht verbinden. [Ok]", screen);
             Assert.Contains("image DratazoLogoOff.png", Line(screen, "dojaicon"));
             screen = alone.Do("bond DRATAZO_PACK", "pack 55 idle", "tap dojaicon", "wait 4", "screen");
