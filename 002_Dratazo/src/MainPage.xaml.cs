@@ -510,8 +510,8 @@ namespace Dratazo
         private void UpdateChargingPicture()
         {
 			// The charging frame is shown while the phone's status is Charging and the plain
-			// frame otherwise. Image
-			// changes are posted to the main thread because this also runs from the timer.
+			// frame otherwise. Image changes are posted to the main thread because this also
+			// runs from the timer.
 			if ((_BindData.MobileBatteryIsCharging == BatteryStatus.Charging) && (mBatteryImage.Source != mBatteryCharging))
             {
 				Device.BeginInvokeOnMainThread (() => {
