@@ -115,18 +115,18 @@ namespace Dratazo.Droid
         {
             // Busy-waits on the calling thread for at most 10 seconds until the in-flight flags
             // clear.
-            int MillisecondsBeforeTimout = 10 * 1000; // Wait 10 seconds
+            int MillisecondsBeforeTimeout = 10 * 1000; // Wait 10 seconds
             Stopwatch ConnectionTimeoutTimer = new Stopwatch();
             ConnectionTimeoutTimer.Start();
 
             // sleeping - Blocking method in here
-            while (!NoRequestRunningYouAreAllowedToSendANewOne() && ConnectionTimeoutTimer.ElapsedMilliseconds < MillisecondsBeforeTimout)
+            while (!NoRequestRunningYouAreAllowedToSendANewOne() && ConnectionTimeoutTimer.ElapsedMilliseconds < MillisecondsBeforeTimeout)
             {
             }
 
             // A discovery that never answered forces a new connection; the cleanup drops the old
             // one and clears WorkingTask, so Connect really connects again.
-            if (SearchServiceChar && ConnectionTimeoutTimer.ElapsedMilliseconds >= MillisecondsBeforeTimout)
+            if (SearchServiceChar && ConnectionTimeoutTimer.ElapsedMilliseconds >= MillisecondsBeforeTimeout)
             {
                 ReadChar = false;
                 WriteChar = false;
@@ -136,7 +136,7 @@ namespace Dratazo.Droid
                 CleanupAfterDC();
                 await Connect("DRATAZO_PACK");
             }
-            else if (ConnectionTimeoutTimer.ElapsedMilliseconds >= MillisecondsBeforeTimout)
+            else if (ConnectionTimeoutTimer.ElapsedMilliseconds >= MillisecondsBeforeTimeout)
             {
                 // A read or write that timed out is given up so later requests are not blocked
                 // forever.

@@ -69,7 +69,7 @@ namespace Dratazo.Droid
             // changes.
             Control.Min = Element.Minimum;
             Control.Max = (int)Element.Maximum;
-            Control.Orientatin = Element.Orientation;
+            Control.Orientation = Element.Orientation;
         }
     }
 }

@@ -17,7 +17,7 @@ namespace Dratazo.Droid
         {
         }
 
-        public eOrientation Orientatin
+        public eOrientation Orientation
         {
             get { return orientation; }
             set

@@ -82,11 +82,11 @@ namespace Dratazo.Tests
             var slider = new VerticalSlider(Android.App.Application.Context);
             slider.Layout(0, 0, 50, 180);
             Assert.Equal(75, slider.CalcProgress(true, true, new Android.Views.MotionEvent(Android.Views.MotionEventActions.Down, 25, 45)));
-            slider.Orientatin = CustomSliderFromView.eOrientation.HorizontalRightToLeft;
+            slider.Orientation = CustomSliderFromView.eOrientation.HorizontalRightToLeft;
             Assert.Equal(80, slider.CalcProgress(true, true, new Android.Views.MotionEvent(Android.Views.MotionEventActions.Down, 10, 45)));
-            slider.Orientatin = CustomSliderFromView.eOrientation.HorizontalLeftToRight;
+            slider.Orientation = CustomSliderFromView.eOrientation.HorizontalLeftToRight;
             Assert.Equal(25, slider.CalcProgress(true, true, new Android.Views.MotionEvent(Android.Views.MotionEventActions.Down, 10, 45)));
-            slider.Orientatin = CustomSliderFromView.eOrientation.VerticalUp;
+            slider.Orientation = CustomSliderFromView.eOrientation.VerticalUp;
 
             slider.OnTouchEvent(new Android.Views.MotionEvent(Android.Views.MotionEventActions.Down, 25, -18));
             Assert.Equal(100, slider.Progress);
