@@ -224,7 +224,7 @@ namespace Dratazo.Droid
                 {
                     // A byte is 0 to 255, so only the upper clamp can take effect; 130 becomes
                     // 100.
-                    int sensorValue = (int)charValue[0];
+                    int sensorValue = charValue[0];
 
                     // Ueberpruefung falls Sensor nicht richtig kalibriert ist
                     if (sensorValue > 100)
@@ -262,7 +262,7 @@ namespace Dratazo.Droid
                 {
                     // Only byte 1 means charging; any other first byte means not charging, and an
                     // empty value keeps the last state.
-                    if ((int)charValue[0] == 1)
+                    if (charValue[0] == 1)
                     {
                         IsChargingSelfState = "true";
                     }

@@ -51,13 +51,13 @@ namespace Dratazo.Droid
         {
             // Pushes the Forms value to the native control after every layout, when it may have
             // been reset.
-            Control.Progress = (int)Element.Value;
+            Control.Progress = Element.Value;
         }
 
         void ValueOfSliderChanged(object _Sender, SeekBar.ProgressChangedEventArgs _E)
         {
-            // Two-way sync; a fractional Forms value is truncated, e.g. 42.7 becomes 42.
-            Element.Value = (int)Control.Progress;
+            // Two-way sync back to the Forms element.
+            Element.Value = Control.Progress;
         }
 
         void ElementOnPropertyChanged(object _Sender, System.ComponentModel.PropertyChangedEventArgs _E)
@@ -68,7 +68,7 @@ namespace Dratazo.Droid
             // Limits and orientation are copied on any property change, not only when one of these
             // changes.
             Control.Min = Element.Minimum;
-            Control.Max = (int)Element.Maximum;
+            Control.Max = Element.Maximum;
             Control.Orientation = Element.Orientation;
         }
     }

@@ -6,15 +6,11 @@ namespace Dratazo
 {
     public class App : Application
     {
-        Xamarin.Forms.MasterDetailPage MP;
         MainPage MPage;
         public App()
         {
-            // The cast gives a typed reference to the same page object, so MainPage's own methods
-            // can be called on it.
-            MP = new MainPage();
-            MPage = (MainPage)MP;
-            MainPage = MP;
+            MPage = new MainPage();
+            MainPage = MPage;
 
             // Stored values are loaded into the page before the check routine starts.
             InitSliderSettings();
