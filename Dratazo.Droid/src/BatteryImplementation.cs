@@ -66,8 +66,7 @@ namespace Dratazo.Droid
                             int chargePlug = battery.GetIntExtra(BatteryManager.ExtraPlugged, -1);
                             bool usbCharge = chargePlug == (int)BatteryPlugged.Usb;
                             bool acCharge = chargePlug == (int)BatteryPlugged.Ac;
-                            bool wirelessCharge = false;
-                            wirelessCharge = chargePlug == (int)BatteryPlugged.Wireless;
+                            bool wirelessCharge = chargePlug == (int)BatteryPlugged.Wireless;
 
                             // Only USB, AC and wireless count; any other plug value falls through
                             // to the status switch.
@@ -130,9 +129,7 @@ namespace Dratazo.Droid
                             int chargePlug = battery.GetIntExtra(BatteryManager.ExtraPlugged, -1);
                             bool usbCharge = chargePlug == (int)BatteryPlugged.Usb;
                             bool acCharge = chargePlug == (int)BatteryPlugged.Ac;
-                            bool wirelessCharge;
-                            wirelessCharge = false;
-                            wirelessCharge = chargePlug == (int)BatteryPlugged.Wireless;
+                            bool wirelessCharge = chargePlug == (int)BatteryPlugged.Wireless;
 
                             // Return powersource
                             if (!(usbCharge || acCharge || wirelessCharge))

@@ -285,12 +285,8 @@ namespace Dratazo.Droid
             if (char_onoff != null && gatt != null)
             {
                 // Charge ON
-
-                string FinalString = "on";
                 // The string is sent as text through SetValue; the peer interprets "on" and "off".
-                byte[] toWrite = System.Text.Encoding.Default.GetBytes(FinalString);
-                FinalString = System.Text.Encoding.UTF8.GetString(toWrite);
-                char_onoff.SetValue(FinalString);
+                char_onoff.SetValue("on");
 
                 WriteChar = true;
                 gatt.WriteCharacteristic(char_onoff);
@@ -305,10 +301,7 @@ namespace Dratazo.Droid
             if (char_onoff != null && gatt != null)
             {
                 // Charge OFF
-                string FinalString = "off";
-                byte[] toWrite = System.Text.Encoding.Default.GetBytes(FinalString);
-                FinalString = System.Text.Encoding.UTF8.GetString(toWrite);
-                char_onoff.SetValue(FinalString);
+                char_onoff.SetValue("off");
 
                 WriteChar = true;
                 gatt.WriteCharacteristic(char_onoff);
