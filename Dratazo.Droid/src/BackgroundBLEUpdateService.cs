@@ -105,9 +105,8 @@ namespace Dratazo.Droid
 
         void SendBroadCast()
         {
-            // The action must match CustomBroadcastReceiver.UPDATE_STRING for the receiver
-            // registered in Bth to get it.
-            Intent intent = new Intent("Dratazo.Droid.Update");
+            // The receiver registered in Bth listens for this action.
+            Intent intent = new Intent(CustomBroadcastReceiver.UPDATE_STRING);
             SendBroadcast(intent);
         }
 

@@ -44,24 +44,24 @@ namespace Dratazo
 
         protected void InitSliderSettings() 
         {
-            object o;
+            object dSliderValue;
             // The value is read before any default is added, so a missing key leaves the object
             // null, and Convert.ToInt32(null) gives 0.
-            Current.Properties.TryGetValue("SliderValue_DP", out o);
+            Current.Properties.TryGetValue("SliderValue_DP", out dSliderValue);
             if (!Current.Properties.ContainsKey("SliderValue_DP"))
             {
                 Current.Properties.Add("SliderValue_DP", 0);
             }
                 
-            object o1;
-            Current.Properties.TryGetValue("SliderValue_MP", out o1);
+            object mSliderValue;
+            Current.Properties.TryGetValue("SliderValue_MP", out mSliderValue);
             if (!Current.Properties.ContainsKey("SliderValue_MP"))
             {
                 Current.Properties.Add("SliderValue_MP", 100);
             }
 
-            object o2;
-            Current.Properties.TryGetValue("DratazoPackBatteryValue", out o2);
+            object dratazoPackBatteryValue;
+            Current.Properties.TryGetValue("DratazoPackBatteryValue", out dratazoPackBatteryValue);
             if (!Current.Properties.ContainsKey("DratazoPackBatteryValue"))
             {
                 Current.Properties.Add("DratazoPackBatteryValue", 0);
@@ -69,7 +69,7 @@ namespace Dratazo
 
 			// All three stored values are passed as ints, whether they were stored as boxed ints
 			// or other convertible types.
-			MPage.LoadStoredProperties(Convert.ToInt32(o), Convert.ToInt32(o1), Convert.ToInt32(o2));
+			MPage.LoadStoredProperties(Convert.ToInt32(dSliderValue), Convert.ToInt32(mSliderValue), Convert.ToInt32(dratazoPackBatteryValue));
         }
     }
 }
