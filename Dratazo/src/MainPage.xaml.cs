@@ -748,8 +748,8 @@ namespace Dratazo
 
         public void SaveDataInCurrentProperties()
         {
-			// The values are stored as double. The reader of these keys must cast accordingly
-			// before calling LoadStoredProperties with ints.
+			// The values are stored as ints; App reads them back with Convert.ToInt32 for
+			// LoadStoredProperties.
 			Application.Current.Properties ["SliderValue_DP"] = dSlider.Value;
 			Application.Current.Properties ["SliderValue_MP"] = mSlider.Value;
 			Application.Current.Properties ["DratazoPackBatteryValue"] = _BindData.DratazoPackBatteryValue;
