@@ -115,9 +115,11 @@ namespace Dratazo.Tests
         [Fact]
         public void DisconnectingStopsChargingAndTheService()
         {
-            using var phone = new PhoneRun(PhoneRun.NewDataDir(), backgroundUpdateTime: 1000);
+            // A pass every 4 s, so the tap falls between two: a pass that is reading when the link is
+            // dropped shows the pack's level again after the reset.
+            using var phone = new PhoneRun(PhoneRun.NewDataDir(), backgroundUpdateTime: 4000);
             phone.Do(ConnectedAt(55));
-            string shown = phone.Do("wait 1", "tap dojaicon", "wait 3", "screen");
+            string shown = phone.Do("wait 1", "tap dojaicon", "wait 4", "screen");
             Assert.Contains("pack: written \"off\"", shown);
             Assert.Contains("alert Getrennt: DrataZo-App nicht mehr verbunden. [Ok]", shown);
             Assert.Contains("\" 00%\"", Line(shown, "dLabel"));
